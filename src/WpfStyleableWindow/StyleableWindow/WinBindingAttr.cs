@@ -1,6 +1,8 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
 namespace WpfStyleableWindow.StyleableWindow
@@ -13,12 +15,8 @@ namespace WpfStyleableWindow.StyleableWindow
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        private readonly Window mWin;
         private readonly ScaleResize mScaleResize;
-        private readonly bool mMin;
-        private readonly bool mClose;
-        private readonly bool mMax;
-        private readonly bool mScale;
-        private readonly bool mInitWinStyle;
         private bool mIsMaximize = false;
 
         private string mTitleName = "";
@@ -30,12 +28,38 @@ namespace WpfStyleableWindow.StyleableWindow
 
         public WinBindingAttr(Window win, bool bMin = true, bool bClose = true, bool bMax = true, bool bScale = true, bool bInitWinStyle = true)
         {
-            mMin = bMin;
-            mClose = bClose;
-            mMax = bMax;
-            mScale = bScale;
-            mInitWinStyle = bInitWinStyle;
+            mWin = win;
+            this.bMin = bMin;
+            this.bClose = bClose;
+            this.bMax = bMax;
+            this.bScale = bScale;
             mScaleResize = new ScaleResize(win);
+            if (bInitWinStyle)
+            {
+                win.Style = (Style)win.FindResource("StyleableWindowStyle");
+                win.Loaded += OnWindowLoaded;
+            }
+        }
+
+        /// <summary>
+        /// The title bar's buttons and the resize thumb that the frame shows.
+        /// </summary>
+        public bool bMin { get; }
+        public bool bClose { get; }
+        public bool bMax { get; }
+        public bool bScale { get; }
+
+        /// <summary>
+        /// Wires the frame's parts once its template is applied: the title drags the window and
+        /// opens the system menu, and the thumb resizes it.
+        /// </summary>
+        private void OnWindowLoaded(object sender, RoutedEventArgs e)
+        {
+            mWin.Loaded -= OnWindowLoaded;
+            Control title = (Control)mWin.Template.FindName("win_title_area", mWin);
+            title.MouseLeftButtonDown += (s, args) => mWin.DragMove();
+            title.MouseRightButtonUp += (s, args) => SystemMenuManager.ShowMenu(mWin, mWin.PointToScreen(args.GetPosition(mWin)));
+            mScaleResize.registerEvent((Thumb)mWin.Template.FindName("win_resize_thumb", mWin));
         }
 
         internal ScaleResize GetScaleResize()
