@@ -173,10 +173,10 @@ namespace ValroTec
                     isDipConvertMask = true;
                 }
                 else if (e.Args[i] == "-filename") {
-                    // Unlike the other value switches, there is no length check here, so
-                    // "-filename" as the last argument throws IndexOutOfRangeException.
-                    fileName = e.Args[i + 1];
-                    i++;
+                    if (e.Args.Length > i + 1) {
+                        fileName = e.Args[i + 1];
+                        i++;
+                    }
                 }
                 else if (e.Args[i] == "-cancel_check") {
                     mode = UIMode.CANCEL_CHECK;

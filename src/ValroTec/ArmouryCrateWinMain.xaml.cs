@@ -104,7 +104,7 @@ namespace ValroTec
                     return;
                 }
               
-                if (mWaitTime == mMaxWait)
+                if (mWaitTime >= mMaxWait)
                 {
                     Show();
                     // Stopped so that Show and positioning happen once.

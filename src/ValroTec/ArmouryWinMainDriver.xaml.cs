@@ -13,7 +13,7 @@ namespace ValroTec
         /// Two-state wait: mMaxWait stays -1 until the taskbar window is first found, then becomes
         /// the tick count at which the window is shown.
         /// </summary>
-        private LogsSpace.logs mlog = new LogsSpace.logs("GridWinMain");
+        private LogsSpace.logs mlog = new LogsSpace.logs("ArmouryWinMainDriver");
         DispatcherTimer dispatcherTimer;
         int mWaitTime = 0;
         int mMaxWait = -1;
@@ -83,9 +83,8 @@ namespace ValroTec
                 }
                 else
                 {
-                    // Equality, not >=: if the taskbar vanishes on the deadline tick, later ticks
-                    // pass mMaxWait and the window is never shown while the timer keeps running.
-                    if (mWaitTime == mMaxWait)
+                    // The first tick at or past the deadline that sees the taskbar shows it.
+                    if (mWaitTime >= mMaxWait)
                     {
                         this.Show();
                         this.dispatcherTimer.Stop();

@@ -51,15 +51,14 @@ namespace ValroTec
                 if (forcelang.Length == 0)
                 {
                     string systemDefaultLocked = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
-                    // This rewrite of the culture string is local only and never passed on, so the
-                    // language chosen by SetLanguageDictionary is not affected.
+                    // As in MainWindow, HM shows these systems in English.
                     if (systemDefaultLocked.StartsWith("cs-") ||
                         systemDefaultLocked.StartsWith("it-") ||
                         systemDefaultLocked.StartsWith("pt-") ||
                         systemDefaultLocked.StartsWith("nl-") ||
                         systemDefaultLocked.StartsWith("tr-"))
                     {
-                        systemDefaultLocked = "en-us";
+                        forcelang = "en-us";
                     }
                 }
             }
@@ -162,8 +161,7 @@ namespace ValroTec
             log("changeLabel");
             if (barmode == BAR_DOWNLOAD_SETUP_MODE)
             {
-                // The ArmouryCrate branch leaves mBarMode unchanged, so a later NETWORK_OK
-                // restores whatever mode was set before.
+                mBarMode = BAR_DOWNLOAD_SETUP_MODE;
                 if (mStyle == Util.ProjectStyle.ArmouryCrate)
                 {
                     mBindingAttr.TitleName = (string)Resources["armourycrate_progressbar_network_downloading_title"];
@@ -172,7 +170,6 @@ namespace ValroTec
                 else
                 {
                     setProductTitleName();
-                    mBarMode = BAR_DOWNLOAD_SETUP_MODE;
                     downLoadLabel.Text = changeProductName((string)Resources["wait_download_setup_label"]);
                 }
             }
@@ -315,10 +312,9 @@ namespace ValroTec
 
             string strSelect = (string)MenuItemHeader.Header;
             IntPtr strUnmaneged = Marshal.StringToHGlobalAnsi(strSelect);
-            // Copies the header's characters without a terminator, so a shorter selection leaves
-            // the tail of a longer earlier one in the buffer, e.g. "2" over "15" reads back "25".
-            // mpBuffer must be mapped or the copy writes to address zero.
-            WindowsNativeSpace.WindowsApi.MemCopy(mpBuffer, strUnmaneged, (uint)strSelect.Length);
+            // Copies the header's characters with their terminating zero. mpBuffer must be mapped or
+            // the copy writes to address zero.
+            WindowsNativeSpace.WindowsApi.MemCopy(mpBuffer, strUnmaneged, (uint)strSelect.Length + 1);
             Marshal.FreeHGlobal(strUnmaneged);
             // Signals the other process that a new selection is in the buffer; the timer and bar
             // reset only if the signal succeeded.

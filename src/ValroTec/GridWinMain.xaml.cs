@@ -70,9 +70,8 @@ namespace ValroTec
                 }
                 else
                 {
-                    // An exact match is required, so a missed deadline tick leaves the window
-                    // hidden.
-                    if (mWaitTime == mMaxWait)
+                    // The first tick at or past the deadline that sees the taskbar shows it.
+                    if (mWaitTime >= mMaxWait)
                     {
                         this.Show();
                         this.dispatcherTimer.Stop();

@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Threading;
 using System.Windows.Input;
+using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using Forms = System.Windows.Forms;
 using System.Globalization;
@@ -359,6 +360,8 @@ namespace ValroTec
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             log($"Window_Loaded no refresh");
+            // The HWND exists only once the window is loaded.
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(new HwndSourceHook(WndProc));
             if(this.mbFirst)
             {
                 setNotify();

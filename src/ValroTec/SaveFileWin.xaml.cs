@@ -25,6 +25,7 @@ namespace ValroTec
         double mRight = 0;
         double mTop = 0;
         double mBottom = 0;
+        bool mHasRect = false;
         /// <summary>
         /// Exit codes read by the launching process: 21848 means the dialog ended normally, whether
         /// or not a file was chosen; 21849 means the path could not be passed back.
@@ -54,6 +55,7 @@ namespace ValroTec
                 mRight = int.Parse(right);
                 mTop = int.Parse(top);
                 mBottom = int.Parse(bottom);
+                mHasRect = true;
                 ShowInTaskbar = false;
             }
         }
@@ -74,9 +76,8 @@ namespace ValroTec
         private void win_load(object sender, RoutedEventArgs e)
         {
             log("win_load");
-            // Positioning is skipped if any edge is 0, so a rectangle touching the screen's left
-            // or top edge at 0 is not applied.
-            if (mLeft != 0 && mRight != 0 && mTop != 0 && mBottom != 0)
+            // Positioned whenever all four edges were given, 0 included.
+            if (mHasRect)
             {
                 if (mDipConvertMask)
                 {
@@ -132,11 +133,9 @@ namespace ValroTec
                         return;
                     }
 
-                    // The path is written in the system ANSI code page. Only the byte count is
-                    // copied, with no terminating zero, so the reader relies on the region's
-                    // existing contents to find the end.
+                    // The path is written in the system ANSI code page, with its terminating zero.
                     IntPtr pass = Marshal.StringToHGlobalAnsi(selFileName);
-                    WindowsApi.MemCopy(mpBuffer, pass, (uint)Encoding.Default.GetByteCount(selFileName));
+                    WindowsApi.MemCopy(mpBuffer, pass, (uint)Encoding.Default.GetByteCount(selFileName) + 1);
                     Marshal.FreeHGlobal(pass);
                 }
             }

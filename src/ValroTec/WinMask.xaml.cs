@@ -21,6 +21,7 @@ namespace ValroTec
         double mRight = 0;
         double mTop = 0;
         double mBottom = 0;
+        bool mHasRect = false;
         private Matrix mTransformToDevice;
         private Window mWin = null;
         private bool mDipConvertMask = false;
@@ -43,13 +44,14 @@ namespace ValroTec
                 mRight = int.Parse(right);
                 mTop = int.Parse(top);
                 mBottom = int.Parse(bottom);
+                mHasRect = true;
                 ShowInTaskbar = false;
             }
         }
 
         private void win_load(object sender, RoutedEventArgs e)
         {
-            if (mLeft != 0 && mRight != 0 && mTop != 0 && mBottom != 0)
+            if (mHasRect)
             {
                 if (mDipConvertMask)
                 {

@@ -946,7 +946,14 @@ namespace WpfStyleableWindow.StyleableWindow
 
         public void log(string msg)
         {
-            Console.WriteLine(msg);
+            if (mlog != null)
+            {
+                mlog.log(msg);
+            }
+            else
+            {
+                Console.WriteLine(msg);
+            }
         }
     }
 }
