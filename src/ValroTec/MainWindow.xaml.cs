@@ -89,6 +89,14 @@ namespace ValroTec
                 dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
                 dispatcherTimer.Start();
             }
+            else
+            {
+                // The first instance counts redraw_win ticks until closeTimer stops them.
+                mDispatcherTimer = new System.Windows.Threading.DispatcherTimer();
+                mDispatcherTimer.Tick += new System.EventHandler(redraw_win);
+                mDispatcherTimer.Interval = new TimeSpan(0, 0, 1);
+                mDispatcherTimer.Start();
+            }
 
             log("enter networkdetect");
             // Subscribes to a static event with a handler that does nothing.
