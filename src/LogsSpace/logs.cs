@@ -31,12 +31,23 @@ namespace LogsSpace
             {
                 lock (mLock)
                 {
-                    File.AppendAllText(mPath, line);
+                    append(line);
                 }
             }
             else
             {
-                File.AppendAllText(mPath, line);
+                append(line);
+            }
+        }
+
+        /// <summary>
+        /// The file is shared, so that other instances of the program can append to it at once.
+        /// </summary>
+        private void append(string line)
+        {
+            using (StreamWriter writer = new StreamWriter(new FileStream(mPath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
+            {
+                writer.Write(line);
             }
         }
 
