@@ -14,6 +14,7 @@ namespace ValroTec
     public partial class App : Application
     {
         public const String DEFAULT_PRODUCT_NAME = "Q-Installer";
+        private Mutex ProgressBarClass;
         /// <summary>
         /// FILE_DILOAG and CHECK_LIENCE are names used as they stand; WIN_MASK is not set by any
         /// switch, since "-winmask" only sets a flag.
@@ -242,9 +243,9 @@ namespace ValroTec
                     case UIMode.PROGRESS_BAR:
                         var checkMutex = true;
                         // Single-instance guard: the named mutex is owned by the first progress
-                        // bar. A second instance exits with 0, and the mutex lives as long as this
-                        // process.
-                        var ProgressBarClass = new Mutex(true, "BriveriaCheckProgressBar", out checkMutex);
+                        // bar. A second instance exits with 0, and the field keeps the mutex alive as
+                        // long as this process.
+                        ProgressBarClass = new Mutex(true, "BriveriaCheckProgressBar", out checkMutex);
                         if (!checkMutex) {
                             System.Windows.Application.Current.Shutdown(0);
                             return;

@@ -303,8 +303,9 @@ namespace ValroTec
 
         public void notifyDownLoad()
         {
-            // mDispatcherTimer is only created when showTime is true; callers reach this only in
-            // that case (menu is hidden otherwise).
+            // mDispatcherTimer is only created when showTime is true; without it (message 1028)
+            // there is no selection to pass on.
+            if (mDispatcherTimer == null) return;
             if (mDispatcherTimer.IsEnabled)
             {
                 mDispatcherTimer.Stop();
@@ -312,9 +313,12 @@ namespace ValroTec
 
             string strSelect = (string)MenuItemHeader.Header;
             IntPtr strUnmaneged = Marshal.StringToHGlobalAnsi(strSelect);
-            // Copies the header's characters with their terminating zero. mpBuffer must be mapped or
-            // the copy writes to address zero.
-            WindowsNativeSpace.WindowsApi.MemCopy(mpBuffer, strUnmaneged, (uint)strSelect.Length + 1);
+            // Copies the header's characters with their terminating zero, only into a mapped view;
+            // without one, SetEvent below fails on the zero handle and is logged.
+            if (mpBuffer != IntPtr.Zero)
+            {
+                WindowsNativeSpace.WindowsApi.MemCopy(mpBuffer, strUnmaneged, (uint)strSelect.Length + 1);
+            }
             Marshal.FreeHGlobal(strUnmaneged);
             // Signals the other process that a new selection is in the buffer; the timer and bar
             // reset only if the signal succeeded.
@@ -386,9 +390,10 @@ namespace ValroTec
                 // never read.
                 if ((mhSelectEvent != IntPtr.Zero) && (mpBuffer != IntPtr.Zero))
                 {
-                    // Foreground thread: it blocks on the event forever, so it must end via "end"
-                    // or a failed wait for the process to exit without Shutdown.
+                    // Background thread: it blocks on the event with no timeout, so it must not keep
+                    // the process alive after Shutdown.
                     Thread th1 = new Thread(onRemoteUpdate);
+                    th1.IsBackground = true;
                     th1.Start();
                 }
             }

@@ -292,6 +292,8 @@ namespace ValroTec
 
             mNotifyIcon.ContextMenu = menu;
             mNotifyIcon.Visible = true;
+            // Every exit path ends in Shutdown; the icon leaves the tray with the process.
+            System.Windows.Application.Current.Exit += (s, e) => mNotifyIcon.Dispose();
         }
 
 
