@@ -71,7 +71,7 @@ namespace WpfStyleableWindow.StyleableWindow
 
         /// <summary>
         /// SystemEvents is static, so these subscriptions keep this instance reachable for as long
-        /// as they stay attached.
+        /// as they stay attached; they are removed when the window closes.
         /// </summary>
         public ScaleResize(Window window)
         {
@@ -80,6 +80,11 @@ namespace WpfStyleableWindow.StyleableWindow
             Microsoft.Win32.SystemEvents.UserPreferenceChanging += SystemEvents_UserPreferenceChanging;
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
             mWin.SizeChanged += OnWindowSizeChanged;
+            mWin.Closed += (sender, e) =>
+            {
+                Microsoft.Win32.SystemEvents.UserPreferenceChanging -= SystemEvents_UserPreferenceChanging;
+                Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
+            };
         }
 
         /// <summary>
@@ -341,7 +346,8 @@ namespace WpfStyleableWindow.StyleableWindow
 
         /// <summary>
         /// Left-edge drag: a positive offset (cursor moving right) narrows the window. The right
-        /// edge stays fixed because left is recomputed as right minus the new width.
+        /// edge stays fixed because left is recomputed as right minus the new width. Below the
+        /// minimum width, it snaps to the stored minimum pair, as wRepaint does.
         /// </summary>
         public void wLeftRepaint(double wOffset, double hOffset)
         {
@@ -354,6 +360,11 @@ namespace WpfStyleableWindow.StyleableWindow
 
             int newWidth = Convert.ToInt32(preW - wOffset);
             int newHeight = Convert.ToInt32(newWidth / mOriginScale);
+            if (newWidth < mMinWidth)
+            {
+                newWidth = mMinWidth;
+                newHeight = mMinHeight;
+            }
 
             MoveWindow(mWinPtr, preRect.right - newWidth, preRect.top, newWidth, newHeight, false);
 
@@ -362,7 +373,7 @@ namespace WpfStyleableWindow.StyleableWindow
 
         /// <summary>
         /// The height grows with the offset and the width follows the ratio; the right edge stays
-        /// fixed as in wLeftRepaint.
+        /// fixed and the minimum holds as in wLeftRepaint.
         /// </summary>
         public void hLeftRepaint(double wOffset, double hOffset)
         {
@@ -375,6 +386,11 @@ namespace WpfStyleableWindow.StyleableWindow
 
             double newHeight = Convert.ToInt32(preH + hOffset);
             double newWidth = Convert.ToInt32(newHeight * mOriginScale);
+            if (newHeight < mMinHeight)
+            {
+                newWidth = mMinWidth;
+                newHeight = mMinHeight;
+            }
 
             MoveWindow(mWinPtr, preRect.right - (int)newWidth, preRect.top, (int)newWidth, (int)newHeight, false);
         }
