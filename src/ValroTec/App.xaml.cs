@@ -14,7 +14,7 @@ namespace ValroTec
     public partial class App : Application
     {
         public const String DEFAULT_PRODUCT_NAME = "Q-Installer";
-        private Mutex ProgressBarClass;
+        private Mutex mProgressBarMutex;
         /// <summary>
         /// FILE_DILOAG and CHECK_LIENCE are names used as they stand; WIN_MASK is not set by any
         /// switch, since "-winmask" only sets a flag.
@@ -44,7 +44,7 @@ namespace ValroTec
             UIMode mode = UIMode.NONE;
             bool isTimeDelay = false;
             bool isNeedWaitObject = false;
-            string interruptSatus = null;
+            string interruptStatus = null;
             int barMode = DownLoadProgress.BAR_DOWNLOAD_SETUP_MODE;
             string left = null;
             string right = null;
@@ -151,7 +151,7 @@ namespace ValroTec
                 }
                 else if (e.Args[i] == "-interruptSatus") {
                     if (e.Args.Length > i + 1) {
-                        interruptSatus = e.Args[i + 1];
+                        interruptStatus = e.Args[i + 1];
                         i++;
                     }
                 }
@@ -194,38 +194,19 @@ namespace ValroTec
                         if (isGridInst) {
                             mlog.log("enter grid eula");
                             GridWinMain win = new GridWinMain(isFirstBoot, forceLang);
-                            if (isFirstBoot) {
-                                win.Hide();
-                            }
-                            else {
-                                win.Hide();
-                            }
+                            win.Hide();
                         }
                         else if(isArmourCrateInst) {
                             mlog.log("enter armourycrate eula");
                             if (isDriverupdate)
                             {
                                 ArmouryWinMainDriver win = new ArmouryWinMainDriver(isFirstBoot, forceLang);
-                                if (isFirstBoot)
-                                {
-                                    win.Hide();
-                                }
-                                else
-                                {
-                                    win.Hide();
-                                }
+                                win.Hide();
                             }
                             else
                             {
                                 ArmouryCrateWinMain win = new ArmouryCrateWinMain(isFirstBoot, forceLang);
-                                if (isFirstBoot)
-                                {
-                                    win.Hide();
-                                }
-                                else
-                                {
-                                    win.Hide();
-                                }
+                                win.Hide();
                             }
                         }
                         else {
@@ -245,21 +226,21 @@ namespace ValroTec
                         // Single-instance guard: the named mutex is owned by the first progress
                         // bar. A second instance exits with 0, and the field keeps the mutex alive as
                         // long as this process.
-                        ProgressBarClass = new Mutex(true, "BriveriaCheckProgressBar", out checkMutex);
+                        mProgressBarMutex = new Mutex(true, "BriveriaCheckProgressBar", out checkMutex);
                         if (!checkMutex) {
                             System.Windows.Application.Current.Shutdown(0);
                             return;
                         }
                         mlog.log("new DownLoadProgress " + isTimeDelay + ",isNeedWaitObject=" + isNeedWaitObject);
                         if (isWinMask) {
-                            DownLoadProgress win = new DownLoadProgress(isTimeDelay, isNeedWaitObject, barMode, interruptSatus, bar_report, barStyle, productName, forceLang);
+                            DownLoadProgress win = new DownLoadProgress(isTimeDelay, isNeedWaitObject, barMode, interruptStatus, bar_report, barStyle, productName, forceLang);
                             // The mask is shown, and it then runs the progress window modally from
                             // its own Loaded handler.
                             WinMask mask = new WinMask(win, left, right, top, bottom, isDipConvertMask);
                             mask.Show();
                         }
                         else {
-                            DownLoadProgress win = new DownLoadProgress(isTimeDelay, isNeedWaitObject, barMode, interruptSatus, bar_report, barStyle, productName, forceLang);
+                            DownLoadProgress win = new DownLoadProgress(isTimeDelay, isNeedWaitObject, barMode, interruptStatus, bar_report, barStyle, productName, forceLang);
                             win.Show();
                         }
                         break;
