@@ -70,12 +70,12 @@ namespace ValroTec
         private void eulainstall(object sender, RoutedEventArgs e)
         {
             // The process exit code carries the answer: 0x5555 for accept, 0x5557 for decline.
-            App.Current.Shutdown(0x5555);
+            App.Current.Shutdown(MainWindow.EXIT_CODE_INSTALL);
         }
 
         private void eulacancel(object sender, RoutedEventArgs e)
         {
-            App.Current.Shutdown(0x5557);
+            App.Current.Shutdown(MainWindow.EXIT_CODE_NEVER_REMINDER);
 
         }
 

@@ -57,11 +57,11 @@ namespace ValroTec
         {
             // The process exit code is the answer: 0x5555 means install, 0x5557 means cancel; the
             // launching process must check these exact values.
-            Application.Current.Shutdown(0x5555);
+            Application.Current.Shutdown(MainWindow.EXIT_CODE_INSTALL);
         }
         private void eulacancel(object sender, RoutedEventArgs e)
         {
-            Application.Current.Shutdown(0x5557);
+            Application.Current.Shutdown(MainWindow.EXIT_CODE_NEVER_REMINDER);
         }
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {

@@ -149,9 +149,9 @@ namespace ValroTec
         {
             // Substitutes the product name into resource text; "Q-Installer" itself leaves the
             // text unchanged.
-            if (!"Q-Installer".Equals(mProductName))
+            if (!App.DEFAULT_PRODUCT_NAME.Equals(mProductName))
             {
-                msg = msg.Replace("Q-Installer", mProductName);
+                msg = msg.Replace(App.DEFAULT_PRODUCT_NAME, mProductName);
             }
             return msg;
         }

@@ -25,13 +25,13 @@ namespace ValroTec
         {
             // Exit code 21845 tells the launching process the agreement was accepted; the launcher
             // reads this number, so it must stay in step with it.
-            System.Windows.Application.Current.Shutdown(21845);
+            System.Windows.Application.Current.Shutdown(MainWindow.EXIT_CODE_INSTALL);
         }
 
         private void eulacancel(object sender, RoutedEventArgs e)
         {
             // Exit code 21847 reports that the agreement was declined.
-            System.Windows.Application.Current.Shutdown(21847);
+            System.Windows.Application.Current.Shutdown(MainWindow.EXIT_CODE_NEVER_REMINDER);
         }
 
         public void SetLanguageDictionary(string lang)

@@ -44,11 +44,11 @@ namespace ValroTec
         private void eulainstall(object sender, RoutedEventArgs e)
         {
             // Exit code 0x5555 signals install and 0x5557 signals cancel to the launching process.
-            Application.Current.Shutdown(0x5555);
+            Application.Current.Shutdown(MainWindow.EXIT_CODE_INSTALL);
         }
         private void eulacancel(object sender, RoutedEventArgs e)
         {
-            Application.Current.Shutdown(0x5557);
+            Application.Current.Shutdown(MainWindow.EXIT_CODE_NEVER_REMINDER);
         }
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
