@@ -10,7 +10,7 @@ using ValroTec.Util;
 
 namespace ValroTec
 {
-    public partial class ArmouryCrateWinMain : Window, System.Windows.Markup.IComponentConnector
+    public partial class ArmouryCrateWinMain : Window
     {
         private logs mlog = new logs("ArmouryCrateWinMain", false);
         private DispatcherTimer dispatcherTimer = null;
@@ -30,7 +30,7 @@ namespace ValroTec
             // Only logged here; the timer does the actual waiting.
             IntPtr taskBarHandle = WindowsApi.FindWindow("Shell_TrayWnd", "");
 
-            if (taskBarHandle == null || taskBarHandle == IntPtr.Zero)
+            if (taskBarHandle == IntPtr.Zero)
             {
                 log("Shell_TrayWnd init zero");
             }
@@ -46,7 +46,6 @@ namespace ValroTec
                 dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
                 dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
                 dispatcherTimer.Start();
-                dispatcherTimer.Start();
 
 
                 this.InitializeComponent();
@@ -55,8 +54,8 @@ namespace ValroTec
                 MultiLang.SetLanguageDictionary(this, forcelang);
                 // Runs after InitializeComponent because the named controls are null before it.
                 // Only cultures starting with "ja-" switch to MS P Gothic.
-                String CultureInfo = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
-                if (CultureInfo.StartsWith("ja-"))
+                String culture = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
+                if (culture.StartsWith("ja-"))
                 {
                     this.Title_WinMain.FontFamily = new System.Windows.Media.FontFamily("MS P Gothic");
                     this.Content_WinMain.FontFamily = new System.Windows.Media.FontFamily("MS P Gothic");
@@ -89,7 +88,7 @@ namespace ValroTec
 
             IntPtr taskBarHandle = WindowsApi.FindWindow("Shell_TrayWnd", "");
 
-            if (taskBarHandle == null || taskBarHandle == IntPtr.Zero)
+            if (taskBarHandle == IntPtr.Zero)
             {
                 log("Shell_TrayWnd zero" + mWaitTime);
             }
@@ -139,7 +138,7 @@ namespace ValroTec
 
             IntPtr taskBarHandle = WindowsApi.FindWindow("Shell_TrayWnd", "");
 
-            if (taskBarHandle == null || taskBarHandle == IntPtr.Zero)
+            if (taskBarHandle == IntPtr.Zero)
             {
                 log("Shell_TrayWnd zero");
             }

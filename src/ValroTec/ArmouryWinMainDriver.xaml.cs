@@ -44,8 +44,8 @@ namespace ValroTec
             log("after InitializeComponent");
             Util.MultiLang.SetLanguageDictionary(this, forcelang);
 
-            string systemDefaultLocked = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
-            if (systemDefaultLocked.StartsWith("ja-"))
+            string culture = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
+            if (culture.StartsWith("ja-"))
             {
                 Title_WinMainDriver.FontFamily = new FontFamily("MS P Gothic");
                 Content_WinMainDriver.FontFamily = new FontFamily("MS P Gothic");

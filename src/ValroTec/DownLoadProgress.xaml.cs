@@ -50,13 +50,13 @@ namespace ValroTec
             {
                 if (forcelang.Length == 0)
                 {
-                    string systemDefaultLocked = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
+                    string culture = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
                     // As in MainWindow, HM shows these systems in English.
-                    if (systemDefaultLocked.StartsWith("cs-") ||
-                        systemDefaultLocked.StartsWith("it-") ||
-                        systemDefaultLocked.StartsWith("pt-") ||
-                        systemDefaultLocked.StartsWith("nl-") ||
-                        systemDefaultLocked.StartsWith("tr-"))
+                    if (culture.StartsWith("cs-") ||
+                        culture.StartsWith("it-") ||
+                        culture.StartsWith("pt-") ||
+                        culture.StartsWith("nl-") ||
+                        culture.StartsWith("tr-"))
                     {
                         forcelang = "en-us";
                     }
@@ -78,8 +78,8 @@ namespace ValroTec
             }
             else if (style == Util.ProjectStyle.ArmouryCrate)
             {
-                string systemDefaultLocked = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
-                if (systemDefaultLocked.StartsWith("ja-"))
+                string culture = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
+                if (culture.StartsWith("ja-"))
                 {
                     downLoadLabel.FontFamily = new FontFamily("MS P Gothic");
                     mBindingAttr.fm = new FontFamily("MS P Gothic");
@@ -134,15 +134,13 @@ namespace ValroTec
             // The chosen item's header text becomes the selection that notifyDownLoad writes to
             // shared memory.
             MenuItem mi = (MenuItem)sender;
-            MenuItemHeader.Header = (string)mi.Header;
+            MenuItemHeader.Header = mi.Header;
             notifyDownLoad();
         }
 
         public void setProductTitleName()
         {
-            string strTitle = "";
-            strTitle = (string)Resources["title"];
-            mBindingAttr.TitleName = changeProductName(strTitle);
+            mBindingAttr.TitleName = changeProductName((string)Resources["title"]);
         }
 
         private string changeProductName(string msg)
@@ -211,7 +209,6 @@ namespace ValroTec
             }
             else if (msg == 1028)
             {
-                int value = (int)lParam;
                 notifyDownLoad();
             }
             else if (msg == 1029)
@@ -330,7 +327,6 @@ namespace ValroTec
             {
                 mSeconds = 0;
                 progress_download.Value = 0;
-                mDispatcherTimer.Start();
                 mDispatcherTimer.Start();
             }
         }

@@ -171,8 +171,7 @@ namespace ValroTec
         /// </summary>
         public void redraw()
         {
-            bool ret = false;
-            ret = WindowsNativeSpace.WindowsApi.RedrawWindow(
+            bool ret = WindowsNativeSpace.WindowsApi.RedrawWindow(
                 System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle,
                 IntPtr.Zero,
                 IntPtr.Zero,
@@ -207,8 +206,7 @@ namespace ValroTec
         private void click_app(object sender, EventArgs e)
         {
             closeTimer();
-            Type type = e.GetType();
-            if (type.Equals(typeof(Forms.MouseEventArgs)))
+            if (e.GetType().Equals(typeof(Forms.MouseEventArgs)))
             {
                 Forms.MouseEventArgs l_e = (Forms.MouseEventArgs)e;
                 if (l_e.Button == Forms.MouseButtons.Left)
@@ -421,16 +419,11 @@ namespace ValroTec
                 this.closeTimer();
             }
 
-            // lParam is read twice. Only the WindowPos values are logged.
+            // Only the WindowPos size is logged.
             if (msg == (int)WM.WINDOWPOSCHANGING)// Window position being changed
             {
-                WindowsApi.RECT rect = (WindowsApi.RECT)Marshal.PtrToStructure(lParam, typeof(WindowsApi.RECT));
                 WindowsApi.WindowPos posInfo = (WindowsApi.WindowPos)Marshal.PtrToStructure(lParam, typeof(WindowsApi.WindowPos));
 
-                var width = rect.right - rect.left;
-                var height = rect.bottom - rect.top;
-
-                
                 log($"WM_WINDOWPOSCHANGING width={posInfo.cx}," +
                     $"height={posInfo.cy}");
                 

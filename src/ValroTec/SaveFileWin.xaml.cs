@@ -85,14 +85,14 @@ namespace ValroTec
                     // corners; both coordinates of each point are scaled by the device transform,
                     // so each edge is scaled along one axis. For example, at 150% scaling, left
                     // 100 and right 500 become 150 and 750.
-                    Point[] leftTopLoc = new Point[2] { new Point(mLeft, mRight), new Point(mTop, mBottom) };
+                    Point[] edgePoints = new Point[2] { new Point(mLeft, mRight), new Point(mTop, mBottom) };
                     PresentationSource source = PresentationSource.FromVisual(this);
                     mTransformToDevice = source.CompositionTarget.TransformToDevice;
-                    mTransformToDevice.Transform(leftTopLoc);
-                    mLeft = leftTopLoc[0].X;
-                    mRight = leftTopLoc[0].Y;
-                    mTop = leftTopLoc[1].X;
-                    mBottom = leftTopLoc[1].Y;
+                    mTransformToDevice.Transform(edgePoints);
+                    mLeft = edgePoints[0].X;
+                    mRight = edgePoints[0].Y;
+                    mTop = edgePoints[1].X;
+                    mBottom = edgePoints[1].Y;
                 }
                 // Width and height are truncated to int and go negative if the edges are swapped.
                 int width = (int)(mRight - mLeft);

@@ -57,14 +57,14 @@ namespace ValroTec
                 {
                     // Same edge packing as in SaveFileWin: each point holds two edges, and each
                     // edge is scaled along one axis.
-                    Point[] leftTopLoc = new Point[2] { new Point(mLeft, mRight), new Point(mTop, mBottom) };
+                    Point[] edgePoints = new Point[2] { new Point(mLeft, mRight), new Point(mTop, mBottom) };
                     PresentationSource source = PresentationSource.FromVisual(this);
                     mTransformToDevice = source.CompositionTarget.TransformToDevice;
-                    mTransformToDevice.Transform(leftTopLoc);
-                    mLeft = leftTopLoc[0].X;
-                    mRight = leftTopLoc[0].Y;
-                    mTop = leftTopLoc[1].X;
-                    mBottom = leftTopLoc[1].Y;
+                    mTransformToDevice.Transform(edgePoints);
+                    mLeft = edgePoints[0].X;
+                    mRight = edgePoints[0].Y;
+                    mTop = edgePoints[1].X;
+                    mBottom = edgePoints[1].Y;
                 }
                 int width = (int)(mRight - mLeft);
                 int height = (int)(mBottom - mTop);
