@@ -217,7 +217,7 @@ namespace WpfStyleableWindow.StyleableWindow
                            Convert.ToInt32(origin_transform.X),
                            Convert.ToInt32(origin_transform.Y),
                            Convert.ToInt32(size_transform.X),
-                           Convert.ToInt32(size_transform.Y), (uint)SetWindowPosFlags.SWP_SHOWWINDOW);
+                           Convert.ToInt32(size_transform.Y), SWP_SHOWWINDOW);
 
         }
 
@@ -238,7 +238,7 @@ namespace WpfStyleableWindow.StyleableWindow
                            Convert.ToInt32(origin_transform.X),
                            Convert.ToInt32(origin_transform.Y),
                            Convert.ToInt32(size_transform.X),
-                           Convert.ToInt32(size_transform.Y), (uint)SetWindowPosFlags.SWP_SHOWWINDOW);
+                           Convert.ToInt32(size_transform.Y), SWP_SHOWWINDOW);
         }
 
 
@@ -532,7 +532,7 @@ namespace WpfStyleableWindow.StyleableWindow
                     else
                     {
                         TargetTypeObj childOfChild = FindVisualChildItem<TargetTypeObj>(child, name);
-                        if (childOfChild != null && childOfChild != null && (childOfChild.Name.Equals(name)))
+                        if (childOfChild != null && (childOfChild.Name.Equals(name)))
                         {
                             return childOfChild;
                         }
@@ -928,11 +928,7 @@ namespace WpfStyleableWindow.StyleableWindow
                 // Height factor corrected by mInitDiffHvalue plus half of it per unit of growth.
                 // With a panel height of 500, a diff of 20 and a factorH of 2, the result is 2 -
                 // 30/500 = 1.94. This one factor scales both axes.
-                double actFactorH_PIXNEAR_TRY = factorH - ((mInitDiffHvalue + ((mInitDiffHvalue * (factorH - 1)) / 2)) / mOriginPanelH);
-
-                double actFactorH_test = actFactorH_PIXNEAR_TRY;
-
-                mScale = actFactorH_test;
+                mScale = factorH - ((mInitDiffHvalue + ((mInitDiffHvalue * (factorH - 1)) / 2)) / mOriginPanelH);
                 log("onSizeChange w=" + mWin.Width + ",dw=" + mWin.DesiredSize.Width + ",h=" + mWin.Height + ",dh=" + mWin.DesiredSize.Height + ",mDesiredWidth=" + mPanel.DesiredSize.Width + ",mDesiredHeight=" + mPanel.DesiredSize.Height + ",mPanelW=" + mOriginPanelW * mScale + ",mPanelH=" + mOriginPanelH * mScale + ",mScale=" + mScale);
 
                 // An existing ScaleTransform is reused; any other LayoutTransform makes "as" yield

@@ -13,12 +13,12 @@ namespace WpfStyleableWindow.StyleableWindow
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             //マルチバインドを受け取りThicknessを作って返す
-            double valueA = System.Convert.ToDouble(values[0]);
+            double left = System.Convert.ToDouble(values[0]);
             // Needs at least four values. A null value converts to 0.
-            double valueB = System.Convert.ToDouble(values[1]);
-            double valueC = System.Convert.ToDouble(values[2]);
-            double valueD = System.Convert.ToDouble(values[3]);
-            return new Thickness(valueA, valueB, valueC, valueD);
+            double top = System.Convert.ToDouble(values[1]);
+            double right = System.Convert.ToDouble(values[2]);
+            double bottom = System.Convert.ToDouble(values[3]);
+            return new Thickness(left, top, right, bottom);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

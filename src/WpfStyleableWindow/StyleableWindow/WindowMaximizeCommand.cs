@@ -18,15 +18,14 @@ namespace WpfStyleableWindow.StyleableWindow
 
             // A DataContext that is set but is not a WinBindingAttr makes this cast throw. Only a
             // null context falls back to toggling WindowState directly.
-            var val = window != null ? (WinBindingAttr)window.DataContext : null;
+            var bindingAttr = window != null ? (WinBindingAttr)window.DataContext : null;
             if (window != null)
             {
-                if (val != null)
+                if (bindingAttr != null)
                 {
                     // With a WinBindingAttr context, the toggle goes through it and WindowState is
                     // not set here.
-                    bool TmpMaximize = !val.isWindowMaximize();
-                    val.setWindowMaximize(TmpMaximize);
+                    bindingAttr.setWindowMaximize(!bindingAttr.isWindowMaximize());
                 }
                 else if (window.WindowState == WindowState.Maximized)
                 {
